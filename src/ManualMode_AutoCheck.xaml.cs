@@ -101,11 +101,12 @@ namespace CustomScale
             }
 
 
-            // Hides columns past the hopper count; Count - 1 leaves the last column untouched.
-            // With 12 columns and ScaleNum 8, columns 9 to 11 get zero width.
+            // Hides the columns of hoppers past the hopper count (column i holds hopper i + 1);
+            // Count - 1 leaves the last, empty column untouched. With ScaleNum 8, columns 8 to 11
+            // get zero width.
             for (int i = 0; i < ScaleNos.ColumnDefinitions.Count - 1; i++)
             {
-                if (i > ScaleNum)
+                if (i >= ScaleNum)
                 {
                     ScaleNos.ColumnDefinitions[i].Width = new GridLength(0, GridUnitType.Star);
                 }
@@ -356,7 +357,7 @@ namespace CustomScale
                             this.WriteCalibration(dicValue);
                         }
                     }
-                    else if (listAutoCalibrateScaleModel.Where(w => w.CalibrateState != CalibrateStateEnum.已完成).Count() == 0)
+                    else if (listAutoCalibrateScaleModel.Where(w => w.IsCalibrate && w.CalibrateState != CalibrateStateEnum.已完成).Count() == 0)
                     {
                         // The call can come from a worker task started after each result, so UI
                         // controls are touched only through the Dispatcher.

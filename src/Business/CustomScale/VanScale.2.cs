@@ -1,13 +1,10 @@
 using Common;
 using CustomScale.Business.Common.SystemManage.SystemClass;
 using CustomScale.Business.CustomModel;
-using CustomScale.Business.CustomModel.OnlineModel;
 using DriverServiceEx;
 using DriverServiceEx.Device;
 using DriverServiceEx.ReceiveEvent;
-using DriverServiceEx.Send;
-using DriverServiceEx.Service;
-using DriverServiceEx.Types;
+using DeviceServiceEx;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -318,6 +315,7 @@ namespace CustomScale.Business.CustomScale
                             IPLCRepuestHandshakeFormula.StartOFFComplete += IPLCRepuestHandshakeFormula_StartOFFComplete;
                             ISubGroupFormula = ISubServer.CreateGroup(IDeviceChannel, "Formula");
                             ISubGroupFormula.AsyncWriteComplete += ISubGroupFormula_AsyncWriteComplete;
+                            GroupFormula = ISubGroupFormula.DeviceGroup;
 
                             //配方操作倒计时90秒
                             DountdownFormula = new Dountdown(90);
@@ -408,9 +406,9 @@ namespace CustomScale.Business.CustomScale
                 arrLog.Add("PC 配方下载信号开始写入 True 成功");
                 Log.GetIns().WriteReadmeLog(arrLog, Log.LogType.VISIT, IDeviceChannel.Name + IDeviceChannel.LineNo);
 
-                if (FormulaReceiveON != null)
+                if (FormulaReceiveONComplete != null)
                 {
-                    FormulaReceiveON.Invoke();
+                    FormulaReceiveONComplete.Invoke();
                 }
             }
             catch (Exception ex)
@@ -430,7 +428,7 @@ namespace CustomScale.Business.CustomScale
                 Log.GetIns().WriteReadmeLog(arrLog, Log.LogType.VISIT, IDeviceChannel.Name + IDeviceChannel.LineNo);
 
                 // Asks the PLC for its formula request state; when the request reads off,
-                // RequestOFFComplete raises FormulaRequestOFF so the caller can go on with the
+                // RequestOFFComplete raises FormulaRequestComplete so the caller can go on with the
                 // next download.
                 IPLCRepuestHandshakeFormula.GetRequestOFF();
             }
@@ -451,10 +449,10 @@ namespace CustomScale.Business.CustomScale
                 arrLog.Add("获取PLC 配方下载 Requst OFF Complete,开始写入PC 配方交握OFF");
                 Log.GetIns().WriteReadmeLog(arrLog, Log.LogType.VISIT, IDeviceChannel.Name + IDeviceChannel.LineNo);
 
-
-                if (FormulaRequestOFF != null)
+                isFormulaReceive = true;
+                if (FormulaRequestComplete != null)
                 {
-                    FormulaRequestOFF.Invoke();
+                    FormulaRequestComplete.Invoke();
                 }
             }
             catch (Exception ex)
@@ -486,6 +484,88 @@ namespace CustomScale.Business.CustomScale
         /// <param name="ActionEventArgs"></param>
         private void IPLCRepuestHandshakeFormula_StartOFFComplete(object ActionEventArgs)
         {
+        }
+
+        /// <summary>
+        /// 配方写入完成：全部点位成功时触发FormulaAutoWriteComplete
+        /// </summary>
+        /// <param name="ItemValues"></param>
+        /// <param name="requestHandle"></param>
+        private void ISubGroupFormula_AsyncWriteComplete(DriverServiceEx.Device.Item[] ItemValues, object requestHandle)
+        {
+            try
+            {
+                isFormulaWrite = true;
+                isFormulaReceive = false;
+                DountdownFormula.CancelToken();
+                if (ItemValues != null && ItemValues.Where(v => !v.ResultID).Count() == 0)
+                {
+                    WriteInfoLog("写入配方信息", "写入成功");
+                    if (FormulaAutoWriteComplete != null)
+                    {
+                        FormulaAutoWriteComplete.Invoke();
+                    }
+                }
+                else
+                {
+                    WriteInfoLog("写入配方信息", "写入失败");
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.GetIns().WriteErrorLog(ex, Log.LogType.ERROR);
+            }
+        }
+
+        /// <summary>
+        /// 配方操作倒计时到：PLC未响应
+        /// </summary>
+        /// <param name="ActionEventArgs"></param>
+        private void DountdownFormula_TimeElapsedComplete(object[] ActionEventArgs)
+        {
+            try
+            {
+                isFormulaWrite = true;
+                WriteInfoLog("写入配方信息", "PLC没有响应,配方操作倒计时结束", "CCLog");
+                if (FormulaPDConnectionComplete != null)
+                {
+                    FormulaPDConnectionComplete.Invoke(false);
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.GetIns().WriteErrorLog(ex, Log.LogType.ERROR);
+            }
+        }
+
+        /// <summary>
+        /// 写入记录日志
+        /// </summary>
+        /// <param name="title">标题</param>
+        /// <param name="content">内容</param>
+        private void WriteInfoLog(string title, string content)
+        {
+            WriteInfoLog(title, content, IDeviceChannel.Name + IDeviceChannel.LineNo);
+        }
+
+        /// <summary>
+        /// 写入记录日志
+        /// </summary>
+        /// <param name="title">标题</param>
+        /// <param name="content">内容</param>
+        /// <param name="logName">日志名</param>
+        private void WriteInfoLog(string title, string content, string logName)
+        {
+            try
+            {
+                ArrayList arrInfo = new ArrayList();
+                arrInfo.Add(title + ":" + content);
+                Log.GetIns().WriteReadmeLog(arrInfo, Log.LogType.VISIT, logName);
+            }
+            catch (Exception ex)
+            {
+                Log.GetIns().WriteErrorLog(ex, Log.LogType.ERROR);
+            }
         }
 
         /// <summary>

@@ -108,12 +108,25 @@ namespace CustomScale.Business.CustomScale
                 #region 开启线程 顺序写入
 
 
-                // The task body is empty, so this method writes nothing itself;
-                // isManualCalibration is set back to true only in the write-complete handler or in
-                // the catch below.
+                // Each key is a ClientHandle of the "AutoCheck" group (1 function flag, 2 hopper, 4 set
+                // weight) and only those items are written; isManualCalibration is set back to true
+                // in the write-complete handler or in a catch.
                 Task t = new Task(() =>
                  {
-                     
+                     try
+                     {
+                         isManualCalibration = false;
+                         foreach (KeyValuePair<int, double> item in dicValue)
+                         {
+                             CalibrationScaleReceiveGroup.DeviceGroup.SetItem(item.Key, item.Value);
+                         }
+                         CalibrationScaleReceiveGroup.AsyncWrite(CalibrationScaleReceiveGroup.DeviceGroup.ListItems.Where(w => dicValue.ContainsKey(w.ClientHandle)).ToArray(), CalibrationScaleReceiveGroup.DeviceGroup.TransactionID);
+                     }
+                     catch (Exception ex)
+                     {
+                         isManualCalibration = true;
+                         Log.GetIns().WriteErrorLog(ex, global::Common.Log.LogType.CustomScale);
+                     }
                  });
                 t.Start();
                 #endregion
@@ -138,7 +151,7 @@ namespace CustomScale.Business.CustomScale
             try
             {
                 // The busy flag is cleared before the result is checked, so a failed write also
-                // allows the next call; op runs only when every item's ResultID is true.
+                // allows the next call; EPCCalibrationRunComplete runs only when every item's ResultID is true.
                 isManualCalibration = true;
                 int value;
                 // value is parsed from the request handle but not used afterwards; TryParse leaves
@@ -150,8 +163,8 @@ namespace CustomScale.Business.CustomScale
                     arrLog.Add("PC 写入自动较秤信号 ON 成功");
                     Log.GetIns().WriteReadmeLog(arrLog, global::Common.Log.LogType.ReadMe, TypeHelper.GetIns().GetDescription<global::CustomScale.Business.Common.SystemManage.SystemEnum.LogTypeEnum>(global::CustomScale.Business.Common.SystemManage.SystemEnum.LogTypeEnum.ManualMeasuring));
 
-                    if (op != null)
-                        op();
+                    if (EPCCalibrationRunComplete != null)
+                        EPCCalibrationRunComplete();
                 }
                
 
@@ -228,7 +241,7 @@ namespace CustomScale.Business.CustomScale
 
         /// <summary>
         /// Handshake step 3: the PLC has dropped its request, so the PC drops its receive point;
-        /// ReceiveOFFComplete then raises ot.
+        /// ReceiveOFFComplete then raises EPCCalibrationScaleHandShakeOffComplete.
         /// </summary>
         void IPLCRepuestHandshakeAutoCheck_RequestOFFComplete(object ActionEventArgs)
         {
@@ -281,8 +294,8 @@ namespace CustomScale.Business.CustomScale
                 Log.GetIns().WriteReadmeLog(arrLog, global::Common.Log.LogType.ReadMe, IDeviceChannel.Name + IDeviceChannel.LineNo);
                
 
-                if (ot != null)
-                    ot();
+                if (EPCCalibrationScaleHandShakeOffComplete != null)
+                    EPCCalibrationScaleHandShakeOffComplete();
 
             }
             catch (Exception ex)
@@ -299,7 +312,7 @@ namespace CustomScale.Business.CustomScale
 
         #region  等待PLC 信号
         /// <summary>
-        /// When the 2-step wait ends, oq is raised; the handshake stays open until GetRequestOFF is
+        /// When the 2-step wait ends, EPCCalibrationScaleHandShakeOnComplete is raised; the handshake stays open until GetRequestOFF is
         /// called.
         /// </summary>
         void DountdownCalibrationScale_TimeElapsedComplete(object[] ActionEventArgs)
@@ -311,8 +324,8 @@ namespace CustomScale.Business.CustomScale
                 arrLog = new ArrayList();
                 arrLog.Add("磅秤较秤点 时间到");
                 Log.GetIns().WriteReadmeLog(arrLog, global::Common.Log.LogType.ReadMe, IDeviceChannel.Name + IDeviceChannel.LineNo);
-                if (oq != null)
-                    oq();
+                if (EPCCalibrationScaleHandShakeOnComplete != null)
+                    EPCCalibrationScaleHandShakeOnComplete();
 
             }
             catch (Exception ex)
@@ -385,7 +398,7 @@ namespace CustomScale.Business.CustomScale
                 // The timeout is stopped before anything else so it cannot start a second read
                 // after this result.
                 DountdownCalibrationScaleNo.Stop();
-                // The flag is cleared even when the read failed, but os is raised only when every
+                // The flag is cleared even when the read failed, but EPCCalibrationScaleComplete is raised only when every
                 // item succeeded.
                 isCalibrationScaleNo = true;
                 if (ItemValues != null && ItemValues.Where(v => !v.ResultID).Count() == 0)
@@ -401,8 +414,8 @@ namespace CustomScale.Business.CustomScale
                     //重量
                     double weight = ItemValues.Where(w => w.ClientHandle == 3).FirstOrDefault().DecimalValue / Math.Pow(10, ItemValues.Where(w => w.ClientHandle == 3).FirstOrDefault().DecimalDigit);
 
-                    if (os != null)
-                        os(CalibrationScaleNo, weight);
+                    if (EPCCalibrationScaleComplete != null)
+                        EPCCalibrationScaleComplete(CalibrationScaleNo, weight);
                 }
 
             }
@@ -487,7 +500,7 @@ namespace CustomScale.Business.CustomScale
             }
         }
 
-        void ReadAbnormalRepair(string strAddressType)
+        public void ReadAbnormalRepair(string strAddressType)
         {
             try
             {
@@ -531,7 +544,7 @@ namespace CustomScale.Business.CustomScale
         /// 异常点位写入
         /// </summary>
         /// <param name="strAddressType"></param>
-        void WriteAbnormalRepair(string strAddressType)
+        public void WriteAbnormalRepair(string strAddressType)
         {
             try
             {
@@ -643,10 +656,10 @@ namespace CustomScale.Business.CustomScale
             {
                 if (ItemValues != null && ItemValues.Where(v => !v.ResultID).Count() == 0)
                 {
-                    // Writes chain M, D, R, T in the same order as the reads; oc(false, n) reports
+                    // Writes chain M, D, R, T in the same order as the reads; RepairStateProcessChange(false, n) reports
                     // step n of the restore.
                     WriteAbnormalRepair("D");
-                    oc(false, 1);
+                    RepairStateProcessChange(false, 1);
                 }
                 else
                 {
@@ -677,9 +690,9 @@ namespace CustomScale.Business.CustomScale
 
                     }
                     // Reads chain M, D, R, T: each group is read only after the previous one
-                    // succeeded, and oc(true, n) reports step n (1 to 4) of the save.
+                    // succeeded, and RepairStateProcessChange(true, n) reports step n (1 to 4) of the save.
                     ReadAbnormalRepair("D");
-                    oc(true, 1);
+                    RepairStateProcessChange(true, 1);
                 }
                 else
                 {
@@ -702,7 +715,7 @@ namespace CustomScale.Business.CustomScale
                 if (ItemValues != null && ItemValues.Where(v => !v.ResultID).Count() == 0)
                 {
                     WriteAbnormalRepair("R");
-                    oc(false, 2);
+                    RepairStateProcessChange(false, 2);
                 }
                 else
                 {
@@ -731,7 +744,7 @@ namespace CustomScale.Business.CustomScale
 
                     }
                     ReadAbnormalRepair("R");
-                    oc(true, 2);
+                    RepairStateProcessChange(true, 2);
                 }
                 else
                 {
@@ -751,7 +764,7 @@ namespace CustomScale.Business.CustomScale
                 if (ItemValues != null && ItemValues.Where(v => !v.ResultID).Count() == 0)
                 {
                     WriteAbnormalRepair("T");
-                    oc(false, 3);
+                    RepairStateProcessChange(false, 3);
                 }
                 else
                 {
@@ -779,7 +792,7 @@ namespace CustomScale.Business.CustomScale
 
                     }
                     ReadAbnormalRepair("T");
-                    oc(true, 3);
+                    RepairStateProcessChange(true, 3);
                 }
                 else
                 {
@@ -802,9 +815,9 @@ namespace CustomScale.Business.CustomScale
         /// </summary>
         void ISubGroupAbnormalRepairT_AsyncWriteComplete(Item[] ItemValues, object requestHandle)
         {
-            // This handler has no try/catch, so an exception from oc, including a null oc, reaches
+            // This handler has no try/catch, so an exception from RepairStateProcessChange, including a null RepairStateProcessChange, reaches
             // the caller of the event.
-            oc(false, 4);
+            RepairStateProcessChange(false, 4);
         }
 
 
@@ -824,8 +837,8 @@ namespace CustomScale.Business.CustomScale
 
                     }
                     // T is the last group read, so a successful read here ends the save chain with
-                    // oc(true, 4) and starts no further read.
-                    oc(true, 4);
+                    // RepairStateProcessChange(true, 4) and starts no further read.
+                    RepairStateProcessChange(true, 4);
                 }
                 else
                 {
@@ -880,6 +893,26 @@ namespace CustomScale.Business.CustomScale
                 Log.GetIns().WriteErrorLog(ex, global::Common.Log.LogType.CustomScale);
             }
 
+        }
+
+        /// <summary>
+        /// 恢复信号写入完成：清除忙标志，全部点位成功时触发RepairStateChange(true)
+        /// </summary>
+        void ISubGroupRepair_AsyncWriteComplete(Item[] ItemValues, object requestHandle)
+        {
+            try
+            {
+                isRepairSignal = true;
+                if (ItemValues != null && ItemValues.Where(v => !v.ResultID).Count() == 0)
+                {
+                    if (RepairStateChange != null)
+                        RepairStateChange(true);
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.GetIns().WriteErrorLog(ex, global::Common.Log.LogType.CustomScale);
+            }
         }
 
         /// <summary>

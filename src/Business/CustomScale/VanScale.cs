@@ -4,8 +4,7 @@ using System.Text.RegularExpressions;
 using DriverServiceEx;
 using DriverServiceEx.Device;
 using DriverServiceEx.Handshake;
-using DriverServiceEx.Net;
-using System.Windows.Forms;
+using DeviceServiceEx;
 using CustomScale.Business.CustomModel;
 using CustomScale.Business.Common.SystemManage.SystemClass;
 using CustomScale.Business.Common;
@@ -250,6 +249,11 @@ namespace CustomScale.Business.CustomScale
         public event DeviceActionEventArgs FormulaRequestComplete;
 
         /// <summary>
+        /// 配方下载PLC未响应（false）事件
+        /// </summary>
+        public event ConnectionEventArgs FormulaPDConnectionComplete;
+
+        /// <summary>
         /// 显示配方保存状态
         /// </summary>
         public event ShowBtnSaveState showBtnSaveState;
@@ -330,6 +334,22 @@ namespace CustomScale.Business.CustomScale
         /// then must check for null first.
         /// </summary>
         private List<FormulaDetailModel> listBucketFormulas;
+        /// <summary>
+        /// 配方点位Group
+        /// </summary>
+        private Group<Item> GroupFormula;
+        /// <summary>
+        /// PLC配方请求已为OFF（可继续下载）
+        /// </summary>
+        private bool isFormulaReceive = false;
+        /// <summary>
+        /// PLC已响应，继续写入配方
+        /// </summary>
+        private bool is_ContinueForumAsyncWrite = false;
+        /// <summary>
+        /// 配方开始写入时间
+        /// </summary>
+        private System.DateTime StatrWriteTime;
 
 
         #endregion

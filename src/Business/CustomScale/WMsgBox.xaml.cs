@@ -94,7 +94,7 @@ namespace CustomScale.Business.CustomScale
                 Task task = new Task(() =>
                 {
                     //设定Task任务默认5秒关闭
-                    for (int Time = 5; Time * 1000 >= 0; Time--)
+                    for (int Time = 5; Time > 0; Time--)
                     {
                         if (isClose) return;//用户点击关闭按钮则关闭定时任务
                         // Invoke waits for the UI update, so the label reads Time before the loop

@@ -10,13 +10,10 @@ using DeviceService.Device;
 using Common;
 using DeviceServiceEx;
 using DeviceServiceEx.Device;
-using DeviceServiceEx.Driver;
-using DriverServiceEx.Driver;
 using DriverServiceEx;
 using DriverServiceEx.Device;
 using AutoScale.Model.XML;
 using AutoScale.BLL;
-using AutoScale.BLL.SystemManage;
 
 namespace CustomScale.Business.Common.SystemManage.SystemClass
 {
@@ -188,7 +185,7 @@ namespace CustomScale.Business.Common.SystemManage.SystemClass
                 // The file is resolved from the application base directory, so the working
                 // directory has no effect. A missing or malformed file throws here, and the catch
                 // below then leaves all device lists empty.
-                XmlReader reader = XmlReader.Create(AppDomain.CurrentDomain.BaseDirectory + "\\DeviceSettingsTest.xml", settings);
+                XmlReader reader = XmlReader.Create(AppDomain.CurrentDomain.BaseDirectory + "DeviceSettingsTest.xml", settings);
                 doc.Load(reader);
 
                 XmlElement root = doc.DocumentElement;
