@@ -14,7 +14,7 @@ namespace CustomScale
     public partial class App : Application
     {
         /// <summary>
-        /// 加载字库和系统参数，创建定量秤设备和料位自动核定窗口并连接二者
+        /// 加载字库和系统参数，连接OPC服务器，创建定量秤设备和料位自动核定窗口并连接二者
         /// </summary>
         private void Application_Startup(object sender, StartupEventArgs e)
         {
@@ -31,6 +31,8 @@ namespace CustomScale
                     systemSetting = (SystemSetting)new XmlSerializer(typeof(SystemSetting)).Deserialize(stream);
                 }
 
+                //OPCSystemSetting的静态构造函数连接OPC服务器
+                System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(OPCSystemSetting).TypeHandle);
                 VanScale vanScale = new VanScale(systemSetting);
                 ManualMode_AutoCheck manualModeAutoCheck = new ManualMode_AutoCheck(systemSetting);
                 manualModeAutoCheck.WriteCalibration += vanScale.MManualCalibrationWrite;
@@ -47,6 +49,14 @@ namespace CustomScale
                 Common.Log.GetIns().WriteErrorLog(ex, Common.Log.LogType.LE_Default);
                 MessageBox.Show(ex.Message);
             }
+        }
+
+        /// <summary>
+        /// 程序退出时断开OPC服务器
+        /// </summary>
+        private void Application_Exit(object sender, ExitEventArgs e)
+        {
+            OPCSystemSetting.DisConnectServer();
         }
     }
 }

@@ -14,12 +14,15 @@ namespace CustomScale.Tests
 
         private static readonly Dictionary<string, int> Sizes = new Dictionary<string, int> { { "M", 16 }, { "D", 14 }, { "R", 19 }, { "T", 1 } };
 
+        private static int round;
+
         /// <summary>
-        /// The PLC's fault points: M handle h is on for even h, D/R/T hold 100/200/300 + h.
+        /// The PLC's fault points of the latest save: M handle h is on when h + round is even,
+        /// D/R/T hold round * 1000 + 100/200/300 + h, so no two saves of a run put the same values.
         /// </summary>
         private static object Saved(string group, int handle)
         {
-            return group == "M" ? (object)(handle % 2 == 0) : (group == "D" ? 100 : group == "R" ? 200 : 300) + handle;
+            return group == "M" ? (object)((handle + round) % 2 == 0) : round * 1000 + (group == "D" ? 100 : group == "R" ? 200 : 300) + handle;
         }
 
         private static void SetPoints(Func<string, int, object> value)
@@ -45,6 +48,7 @@ namespace CustomScale.Tests
 
         private static List<KeyValuePair<bool, int>> Save()
         {
+            round++;
             SetPoints(Saved);
             return RunChain(() => PLC.Scale.ReadAbnormalRepair("M"));
         }
@@ -53,18 +57,18 @@ namespace CustomScale.Tests
         public void SaveWritesEveryGroupToTheIni()
         {
             Assert.Equal(Enumerable.Range(1, 4).Select(p => new KeyValuePair<bool, int>(true, p)), Save());
-            Assert.Equal("0", INIHelper.Read("M", "1", Ini));
-            Assert.Equal("1", INIHelper.Read("M", "16", Ini));
-            Assert.Equal("114", INIHelper.Read("D", "14", Ini));
-            Assert.Equal("219", INIHelper.Read("R", "19", Ini));
-            Assert.Equal("301", INIHelper.Read("T", "1", Ini));
+            Assert.Equal(Convert.ToInt32(Saved("M", 1)).ToString(), INIHelper.Read("M", "1", Ini));
+            Assert.Equal(Convert.ToInt32(Saved("M", 16)).ToString(), INIHelper.Read("M", "16", Ini));
+            Assert.Equal(Saved("D", 14).ToString(), INIHelper.Read("D", "14", Ini));
+            Assert.Equal(Saved("R", 19).ToString(), INIHelper.Read("R", "19", Ini));
+            Assert.Equal(Saved("T", 1).ToString(), INIHelper.Read("T", "1", Ini));
         }
 
         [Fact]
         public void RestoreWritesTheSavedPointsBack()
         {
             Save();
-            SetPoints((group, handle) => group == "M" ? (object)(handle % 2 != 0) : 0);
+            SetPoints((group, handle) => group == "M" ? (object)!(bool)Saved(group, handle) : 0);
 
             Assert.Equal(Enumerable.Range(1, 4).Select(p => new KeyValuePair<bool, int>(false, p)), RunChain(() => PLC.Scale.WriteAbnormalRepair("M")));
             foreach (var group in Sizes)
@@ -90,7 +94,7 @@ namespace CustomScale.Tests
                 PLC.Scale.RepairStateChange += State => state.TrySetResult(State);
                 PLC.Scale.RepairSignal(true);
                 Assert.True(PLC.Wait(state));
-                Assert.Equal(219, PLC.Read("Repair", 1).DecimalValue);
+                Assert.Equal(Convert.ToDouble(Saved("R", 19)), PLC.Read("Repair", 1).DecimalValue);
             }
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Common;
 using CustomScale.Business.Common.SystemManage.SystemClass;
@@ -8,7 +9,7 @@ using DriverServiceEx.Device;
 namespace CustomScale.Business.CustomScale
 {
     /// <summary>
-    /// 保存的PLC异常点位值：首次使用时读取AbnormalRepair.ini（按ClientHandle保存），
+    /// 保存的PLC异常点位值：读取AbnormalRepair.ini（按ClientHandle保存），文件修改后再次使用时重新读取，
     /// 按AbnormalRepair_M/_D/_R/_T组中该ClientHandle点位的Name存放
     /// </summary>
     public class LocalRunX
@@ -16,6 +17,11 @@ namespace CustomScale.Business.CustomScale
         private static LocalRunX instance;
 
         private static readonly object locker = new object();
+
+        /// <summary>
+        /// 读取时AbnormalRepair.ini的最后修改时间
+        /// </summary>
+        private static DateTime readTime;
 
         /// <summary>
         /// 主菜单点位（开关量）
@@ -38,8 +44,12 @@ namespace CustomScale.Business.CustomScale
         {
             lock (locker)
             {
-                if (instance == null)
+                DateTime writeTime = File.GetLastWriteTime(AppDomain.CurrentDomain.BaseDirectory + "AbnormalRepair.ini");
+                if (instance == null || writeTime != readTime)
+                {
+                    readTime = writeTime;
                     instance = new LocalRunX();
+                }
                 return instance;
             }
         }
