@@ -84,13 +84,15 @@ namespace CustomScale
         public ManualMode_AutoCheck()
         {
             InitializeComponent();
+            ListScaleRealWeightNotify = new ObservableCollection<ScaleRealWeightNotify>();
         }
         public ManualMode_AutoCheck(SystemSetting systemSetting)
         {
             InitializeComponent();
             this.systemSetting = systemSetting;
 
-            ListScaleRealWeightNotify.Clear();
+            // Each window gets its own collection, not the one shared default of the property.
+            ListScaleRealWeightNotify = new ObservableCollection<ScaleRealWeightNotify>();
             ScaleNum = systemSetting.ScaleNum;
 
             // When LastScaleNoCheck is set, the last hopper is left out of checking and its
@@ -398,9 +400,21 @@ namespace CustomScale
                  
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                throw;
+                // A failed write ends the run: the start button and checkboxes are enabled again
+                // and the operator is told, whether the call came from the start button or from
+                // the task started after a result.
+                Common.Log.GetIns().WriteErrorLog(ex, Common.Log.LogType.LE_Default);
+                this.Dispatcher.Invoke(new Action(delegate
+                {
+                    btnScaleCheckStart.IsEnabled = true;
+                    for (int i = 0; i < ScaleNum; i++)
+                    {
+                        ScaleNos.Children[i].IsEnabled = true;
+                    }
+                    MessageBox.Show(ex.Message);
+                }));
             }
         }
 

@@ -1,4 +1,7 @@
+using System;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using CustomScale.Business.Common.SystemManage.SystemClass;
 using Xunit;
 
@@ -26,6 +29,28 @@ namespace CustomScale.Tests
             Assert.Equal("tbBucketWeight", word.ControlName);
             Assert.Equal("请输入正确的{0}", word.LanguageText);
             Assert.Equal(3, words.Count);
+        }
+
+        [Fact]
+        public void OPCServerWithoutChannelNameDoesNotStopTheLoad()
+        {
+            string file = AppDomain.CurrentDomain.BaseDirectory + "DeviceSettingsTest.xml";
+            string settings = File.ReadAllText(file);
+            Assert.NotEmpty(LoadDeviceXml.listVanDeviceServicesEx);
+            try
+            {
+                // The settings are read again from a file whose OPCServer has no ChannelName.
+                File.WriteAllText(file, "<Devices><OPCServer Name=\"NoChannel\" /><VanService Name=\"AfterNoChannel\" /></Devices>");
+                typeof(LoadDeviceXml).GetMethod("InitDeviceSetting", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+                Assert.Contains(LoadDeviceXml.listOPCDeviceServicesEx, s => s.Name == "NoChannel");
+                Assert.Contains(LoadDeviceXml.listVanDeviceServicesEx, d => d.Name == "AfterNoChannel");
+            }
+            finally
+            {
+                File.WriteAllText(file, settings);
+                LoadDeviceXml.listOPCDeviceServicesEx.RemoveAll(s => s.Name == "NoChannel");
+                LoadDeviceXml.listVanDeviceServicesEx.RemoveAll(d => d.Name == "AfterNoChannel");
+            }
         }
     }
 }

@@ -42,6 +42,12 @@ namespace CustomScale.Tests
             Assert.False(written.Task.IsCompleted);
             Assert.False(PLC.Read("Formula", 59).BooleanValue);
 
+            // A write that fails on the way is reported as a failed download.
+            TaskCompletionSource<bool> failed = new TaskCompletionSource<bool>();
+            PLC.Scale.FormulaPDConnectionComplete += value => failed.TrySetResult(value);
+            PLC.Scale.FormulaWrite(new List<FormulaDetailModel> { null }, 1);
+            Assert.False(PLC.Wait(failed));
+
             List<FormulaDetailModel> formula = new List<FormulaDetailModel> { Floor(1), Floor(2) };
             PLC.Scale.FormulaWrite(formula, 1);
             PLC.Wait(written);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Common;
@@ -85,16 +86,20 @@ namespace CustomScale.Tests
         [Fact]
         public void RecoverySignalWritesTheSavedR300()
         {
+            // A signal before any save finds no R300 and must not leave the busy flag set.
+            File.Delete(Ini);
+            PLC.Scale.RepairSignal(true);
             Save();
-            for (int i = 0; i < 2; i++)
+            foreach (bool signal in new[] { true, false })
             {
                 // The second signal goes through only if the first write cleared the busy flag.
                 TaskCompletionSource<bool> state = new TaskCompletionSource<bool>();
-                PLC.Set("Repair", 1, 0);
+                PLC.Set("Repair", 1, signal ? 0 : 1);
                 PLC.Scale.RepairStateChange += State => state.TrySetResult(State);
-                PLC.Scale.RepairSignal(true);
+                PLC.Scale.RepairSignal(signal);
                 Assert.True(PLC.Wait(state));
-                Assert.Equal(Convert.ToDouble(Saved("R", 19)), PLC.Read("Repair", 1).DecimalValue);
+                // false takes the signal off.
+                Assert.Equal(signal ? Convert.ToDouble(Saved("R", 19)) : 0, PLC.Read("Repair", 1).DecimalValue);
             }
         }
     }

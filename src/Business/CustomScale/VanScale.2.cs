@@ -601,6 +601,8 @@ namespace CustomScale.Business.CustomScale
                 // outcome only through later events.
                 Task task = new Task(() =>
                 {
+                try
+                {
                     DateTime datetime0 = DateTime.Now;
                     bool isNo = true;
                     while (isNo)
@@ -772,13 +774,25 @@ namespace CustomScale.Business.CustomScale
 
                     }
                     #endregion
+                }
+                catch (Exception ex)
+                {
+                    // A failed write reopens the gate and raises FormulaPDConnectionComplete with
+                    // false, as the timeout does.
+                    isFormulaWrite = true;
+                    Log.GetIns().WriteErrorLog(ex, Log.LogType.ERROR);
+                    if (FormulaPDConnectionComplete != null)
+                    {
+                        FormulaPDConnectionComplete.Invoke(false);
+                    }
+                }
                 });
                 task.Start();
             }
             catch (Exception ex)
             {
                 // Only exceptions thrown before the task starts land here; exceptions inside the
-                // task body are not caught by this handler.
+                // task body are handled by the task's own catch.
                 isFormulaWrite = true;
                 Log.GetIns().WriteErrorLog(ex, Log.LogType.ERROR);
                 return;

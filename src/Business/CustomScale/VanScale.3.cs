@@ -554,7 +554,8 @@ namespace CustomScale.Business.CustomScale
                     return;
                 Task t = new Task(() =>
                 {
-
+                try
+                {
                     switch (strAddressType)
                     {
                         case "M":
@@ -563,7 +564,7 @@ namespace CustomScale.Business.CustomScale
 
                             // Item handles 1 to 16 must match the item order of the
                             // "AbnormalRepair_M" group; a missing key in DicWeightM throws inside
-                            // the task, where nothing catches it, so the chain stops.
+                            // the task, where the catch below logs it, and the chain stops.
                             ISubGroupAbnormalRepairM.DeviceGroup.SetItem(1, LocalRunX.GetInstance().DicWeightM["C1.X000"]);
                             ISubGroupAbnormalRepairM.DeviceGroup.SetItem(2, LocalRunX.GetInstance().DicWeightM["B2.X004"]);
                             ISubGroupAbnormalRepairM.DeviceGroup.SetItem(3, LocalRunX.GetInstance().DicWeightM["B2.X005"]);
@@ -641,6 +642,11 @@ namespace CustomScale.Business.CustomScale
                             #endregion
                             break;
                     }
+                }
+                catch (Exception ex)
+                {
+                    Log.GetIns().WriteErrorLog(ex, global::Common.Log.LogType.CustomScale);
+                }
                 });
                 t.Start();
             }
@@ -810,14 +816,17 @@ namespace CustomScale.Business.CustomScale
 
 
         /// <summary>
-        /// The T completion reports step 4 without checking ResultID, so the restore is reported
-        /// finished even if the timer write failed, and there is no retry.
+        /// The T completion reports step 4 when every item succeeded and writes T again otherwise,
+        /// as the other groups do.
         /// </summary>
         void ISubGroupAbnormalRepairT_AsyncWriteComplete(Item[] ItemValues, object requestHandle)
         {
             // This handler has no try/catch, so an exception from RepairStateProcessChange, including a null RepairStateProcessChange, reaches
             // the caller of the event.
-            RepairStateProcessChange(false, 4);
+            if (ItemValues != null && ItemValues.Where(v => !v.ResultID).Count() == 0)
+                RepairStateProcessChange(false, 4);
+            else
+                WriteAbnormalRepair("T");
         }
 
 
@@ -937,21 +946,28 @@ namespace CustomScale.Business.CustomScale
 
                 Task t = new Task(() =>
                    {
-                       isRepairSignal = false;
+                       try
+                       {
+                           isRepairSignal = false;
 
 
-                       ISubGroupRepair.DeviceGroup.SetItem(1, LocalRunX.GetInstance().DicWeightR["R300"]);
-                       ISubGroupRepair.AsyncWrite(ISubGroupRepair.DeviceGroup.GetItems(), ISubGroupRepair.DeviceGroup.TransactionID);
-
+                           // true writes the saved R300, false takes the signal off.
+                           ISubGroupRepair.DeviceGroup.SetItem(1, value ? LocalRunX.GetInstance().DicWeightR["R300"] : 0);
+                           ISubGroupRepair.AsyncWrite(ISubGroupRepair.DeviceGroup.GetItems(), ISubGroupRepair.DeviceGroup.TransactionID);
+                       }
+                       catch (Exception ex)
+                       {
+                           isRepairSignal = true;
+                           Log.GetIns().WriteErrorLog(ex, global::Common.Log.LogType.CustomScale);
+                       }
 
                    });
                 t.Start();
             }
             catch (Exception ex)
             {
-                // On failure this sets isPause, not isRepairSignal, so a failed start does not
-                // clear the busy flag.
-                isPause = true;
+                // On failure the busy flag is set back so that later signals are not blocked.
+                isRepairSignal = true;
                 Log.GetIns().WriteErrorLog(ex, global::Common.Log.LogType.CustomScale);
             }
 

@@ -185,8 +185,8 @@ namespace CustomScale.Business.Common.SystemManage.SystemClass
                 // The file is resolved from the application base directory, so the working
                 // directory has no effect. A missing or malformed file throws here, and the catch
                 // below then leaves all device lists empty.
-                XmlReader reader = XmlReader.Create(AppDomain.CurrentDomain.BaseDirectory + "DeviceSettingsTest.xml", settings);
-                doc.Load(reader);
+                using (XmlReader reader = XmlReader.Create(AppDomain.CurrentDomain.BaseDirectory + "DeviceSettingsTest.xml", settings))
+                    doc.Load(reader);
 
                 XmlElement root = doc.DocumentElement;
                 // These collections are fetched from the document before doc is released.
@@ -295,9 +295,13 @@ namespace CustomScale.Business.Common.SystemManage.SystemClass
 
                 foreach (XmlNode node in nodeListDeviceService)
                 {
+                    // Both are reset for every server node so that its children never join the
+                    // server of an earlier node.
+                    opcServer = null;
+                    opcServerEx = null;
                     // A non-empty ChannelName makes this node an OPCDeviceService server, and an
-                    // empty one makes it a DeviceServiceEx server. Each OPCServer node feeds
-                    // exactly one of the two lists.
+                    // empty or missing one makes it a DeviceServiceEx server. Each OPCServer node
+                    // feeds exactly one of the two lists.
                     if (node.Attributes["ChannelName"] != null && node.Attributes["ChannelName"].Value != "")
                     {
                         opcServer = new OPCDeviceService.Device.Server();
@@ -324,7 +328,7 @@ namespace CustomScale.Business.Common.SystemManage.SystemClass
 
                         listOPCDeviceServices.Add(opcServer);
                     }
-                    else if (node.Attributes["ChannelName"].Value == "")
+                    else if (node.Attributes["ChannelName"] == null || node.Attributes["ChannelName"].Value == "")
                     {
                         opcServerEx = new DeviceServiceEx.Device.Server<DeviceServiceEx.Device.Channel<DeviceServiceEx.Device.Group<DeviceServiceEx.Device.Item>>>();
                         opcServerEx.ListItems = new List<DeviceServiceEx.Device.Channel<DeviceServiceEx.Device.Group<DeviceServiceEx.Device.Item>>>();
@@ -408,9 +412,8 @@ namespace CustomScale.Business.Common.SystemManage.SystemClass
                                     opcServerGroup.listItems.Add(opcserverItem);
                                 }
 
-                                // opcServer keeps the value from the last node that had a
-                                // ChannelName. A group under an empty-ChannelName node is still
-                                // parsed, and it joins that earlier server when one exists.
+                                // A group under an empty-ChannelName node is still parsed, but
+                                // it joins no server.
                                 if (opcServer != null)
                                 {
                                     opcServer.listGroups.Add(opcServerGroup);
@@ -428,8 +431,10 @@ namespace CustomScale.Business.Common.SystemManage.SystemClass
                                     opcServerChannel.Name = node2.Attributes["Name"].Value;
 
                                 // The channel is attached before its groups are read, so it is
-                                // kept even when it has no OPCGroup children.
-                                opcServerEx.ListItems.Add(opcServerChannel);
+                                // kept even when it has no OPCGroup children; under a node with a
+                                // ChannelName it joins no server.
+                                if (opcServerEx != null)
+                                    opcServerEx.ListItems.Add(opcServerChannel);
 
                                 #region 读取OPCItem
 
@@ -713,8 +718,11 @@ namespace CustomScale.Business.Common.SystemManage.SystemClass
 
                 // The remote endpoint set here replaces any ServerIP and ServerPort read from the
                 // file for this device.
-                IDeviceService.RemoteIP = "192.168.99.111";
-                IDeviceService.RemotePort = 1280;
+                if (IDeviceService != null)
+                {
+                    IDeviceService.RemoteIP = "192.168.99.111";
+                    IDeviceService.RemotePort = 1280;
+                }
                 //子系统通讯服务器
                 ISubServer = new SubVanEx.Server();
                 //Vansystem服务
