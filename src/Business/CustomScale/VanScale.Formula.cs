@@ -150,7 +150,7 @@ namespace CustomScale.Business.CustomScale
                 //加载暂停信号
                 InitLoadPause();
                 //加载自动-手动信号状态
-                InitLoadAuto_Maual();
+                InitLoadAuto_Manual();
                 //加载PC控制复位PLC
                 InitLoadPCControlReset();
                 //加载人工切手动称重信号
@@ -180,7 +180,7 @@ namespace CustomScale.Business.CustomScale
                 //班包修理状态标志
                 InitLoadRepair();
                 //加载下发异常信号                
-                InitLoadSuAbnormal();
+                InitLoadSubAbnormal();
                 //加载仓外自动校秤
                 InitLoadCalibrationScale();
             }
@@ -603,9 +603,9 @@ namespace CustomScale.Business.CustomScale
                 {
                 try
                 {
-                    DateTime datetime0 = DateTime.Now;
-                    bool isNo = true;
-                    while (isNo)
+                    DateTime waitStartTime = DateTime.Now;
+                    bool isWaiting = true;
+                    while (isWaiting)
                     {
                         // The loop polls once a second until isFormulaReceive is true and the
                         // handshake object exists; nothing in this loop sets isFormulaReceive, so
@@ -615,22 +615,22 @@ namespace CustomScale.Business.CustomScale
                             arrLog = new ArrayList();
                             arrLog.Add("PLC已退出配方操作,开始写入新的配方");
                             Log.GetIns().WriteReadmeLog(arrLog, Log.LogType.VISIT, IDeviceChannel.Name + IDeviceChannel.LineNo);
-                            isNo = false;
-                            is_ContinueForumAsyncWrite = true;
+                            isWaiting = false;
+                            isContinueFormulaAsyncWrite = true;
                             WriteInfoLog("写入配方信息", "开始写入");
                         }
                         else
                         {                            
                             WriteInfoLog("写入配方信息", "开始写入[PLC还未确认响应]");
                             #region 超时自动退出
-                            // Elapsed time is measured from datetime0, taken when the task starts,
+                            // Elapsed time is measured from waitStartTime, taken when the task starts,
                             // so with the one-second sleep the PLC gets about 90 polls before the
                             // write is abandoned.
-                            double resultTime = (DateTime.Now - datetime0).TotalSeconds;
+                            double elapsedSeconds = (DateTime.Now - waitStartTime).TotalSeconds;
                             // On timeout the write gate is reopened, the formula countdown is
                             // cancelled and FormulaPDConnectionComplete is raised with false, so
                             // listeners can tell a failed download from a finished one.
-                            if (resultTime >= 90)
+                            if (elapsedSeconds >= 90)
                             {
                                 isFormulaWrite = true;
                                 arrLog = new ArrayList();
@@ -638,13 +638,13 @@ namespace CustomScale.Business.CustomScale
                                 Log.GetIns().WriteReadmeLog(arrLog, Log.LogType.VISIT, IDeviceChannel.Name + IDeviceChannel.LineNo);
                                 // Clearing this flag is what keeps the block after the loop from
                                 // writing any field once the wait has timed out.
-                                is_ContinueForumAsyncWrite = false;
+                                isContinueFormulaAsyncWrite = false;
                                 DountdownFormula.CancelToken();
                                 if (FormulaPDConnectionComplete != null)
                                 {
                                     FormulaPDConnectionComplete.Invoke(false);
                                 }
-                                isNo = false;
+                                isWaiting = false;
                                 break;
                             }
                             #endregion
@@ -657,7 +657,7 @@ namespace CustomScale.Business.CustomScale
                     // Only reached with this flag true when the PLC side answered within the wait;
                     // the flag is a field, so a later call can overwrite it while an earlier task
                     // is still between the loop and this check.
-                    if (is_ContinueForumAsyncWrite == true)
+                    if (isContinueFormulaAsyncWrite == true)
                     {
                         #region Data
                         // Each layer writes the same set of items, looked up by base name plus
@@ -756,7 +756,7 @@ namespace CustomScale.Business.CustomScale
                         // handled by DountdownFormula_TimeElapsedComplete.
                         DountdownFormula.Countdown();
                         WriteInfoLog("写入配方信息", "开始写入(配方替换倒计时20秒已开启)", "CCLog");
-                        StatrWriteTime = DateTime.Now;
+                        StartWriteTime = DateTime.Now;
                         arrLog = new ArrayList();                        
                         arrLog.Add("执行写入");
                         Log.GetIns().WriteReadmeLog(arrLog, Log.LogType.VISIT, IDeviceChannel.Name + IDeviceChannel.LineNo);

@@ -275,7 +275,7 @@ namespace CustomScale.Business.CustomScale
         /// <summary>
         /// 加载自动-手动信号状态
         /// </summary>
-        void InitLoadAuto_Maual()
+        void InitLoadAuto_Manual()
         {
             try
             {
@@ -653,7 +653,7 @@ namespace CustomScale.Business.CustomScale
         /// <summary>
         /// 加载下发异常信号
         /// </summary>
-        void InitLoadSuAbnormal()
+        void InitLoadSubAbnormal()
         {
             try
             {

@@ -209,7 +209,7 @@ namespace CustomScale.Business.CustomScale
         /// <summary>
         /// 自动校验倒计时
         /// </summary>
-        private Dountdown DountAUtoCheck;
+        private Dountdown DountdownAutoCheck;
         /// <summary>
         /// 自动校验接收子组
         /// </summary>
@@ -345,11 +345,11 @@ namespace CustomScale.Business.CustomScale
         /// <summary>
         /// PLC已响应，继续写入配方
         /// </summary>
-        private bool is_ContinueForumAsyncWrite = false;
+        private bool isContinueFormulaAsyncWrite = false;
         /// <summary>
         /// 配方开始写入时间
         /// </summary>
-        private System.DateTime StatrWriteTime;
+        private System.DateTime StartWriteTime;
 
 
         #endregion
