@@ -153,10 +153,6 @@ namespace CustomScale.Business.CustomScale
                 // The busy flag is cleared before the result is checked, so a failed write also
                 // allows the next call; EPCCalibrationRunComplete runs only when every item's ResultID is true.
                 isManualCalibration = true;
-                int value;
-                // value is parsed from the request handle but not used afterwards; TryParse leaves
-                // it at 0 on failure and does not throw.
-                int.TryParse(requestHandle.ToString(), out value);
                 if (ItemValues != null && ItemValues.Where(v => !v.ResultID).Count() == 0)
                 {
                     arrLog = new ArrayList();
@@ -410,7 +406,7 @@ namespace CustomScale.Business.CustomScale
                     // to Int32, e.g. DecimalValue 123 with DecimalDigit 1 gives 12.3, then 12. If
                     // handle 5 or 3 is missing, FirstOrDefault gives null and the catch only logs
                     // it.
-                    Int32 CalibrationScaleNo = (Int32)double.Parse((ItemValues.Where(w => w.ClientHandle == 5).FirstOrDefault().DecimalValue / Math.Pow(10, ItemValues.Where(w => w.ClientHandle == 5).FirstOrDefault().DecimalDigit)).ToString());
+                    Int32 CalibrationScaleNo = (Int32)(ItemValues.Where(w => w.ClientHandle == 5).FirstOrDefault().DecimalValue / Math.Pow(10, ItemValues.Where(w => w.ClientHandle == 5).FirstOrDefault().DecimalDigit));
                     //重量
                     double weight = ItemValues.Where(w => w.ClientHandle == 3).FirstOrDefault().DecimalValue / Math.Pow(10, ItemValues.Where(w => w.ClientHandle == 3).FirstOrDefault().DecimalDigit);
 
@@ -745,7 +741,7 @@ namespace CustomScale.Business.CustomScale
                         // D, R and T values are stored as the raw DecimalValue text, without
                         // dividing by the decimal-digit power, so the written-back value is the
                         // same raw number.
-                        INIHelper.Write("D", item.ClientHandle.ToString(), Convert.ToDouble(item.DecimalValue).ToString(), AppDomain.CurrentDomain.BaseDirectory + "AbnormalRepair.ini");
+                        INIHelper.Write("D", item.ClientHandle.ToString(), item.DecimalValue.ToString(), AppDomain.CurrentDomain.BaseDirectory + "AbnormalRepair.ini");
 
 
                     }
@@ -793,7 +789,7 @@ namespace CustomScale.Business.CustomScale
                 {
                     foreach (Item item in ItemValues)
                     {
-                        INIHelper.Write("R", item.ClientHandle.ToString(), Convert.ToDouble(item.DecimalValue).ToString(), AppDomain.CurrentDomain.BaseDirectory + "AbnormalRepair.ini");
+                        INIHelper.Write("R", item.ClientHandle.ToString(), item.DecimalValue.ToString(), AppDomain.CurrentDomain.BaseDirectory + "AbnormalRepair.ini");
 
 
                     }
@@ -841,7 +837,7 @@ namespace CustomScale.Business.CustomScale
                 {
                     foreach (Item item in ItemValues)
                     {
-                        INIHelper.Write("T", item.ClientHandle.ToString(), Convert.ToDouble(item.DecimalValue).ToString(), AppDomain.CurrentDomain.BaseDirectory + "AbnormalRepair.ini");
+                        INIHelper.Write("T", item.ClientHandle.ToString(), item.DecimalValue.ToString(), AppDomain.CurrentDomain.BaseDirectory + "AbnormalRepair.ini");
 
 
                     }
