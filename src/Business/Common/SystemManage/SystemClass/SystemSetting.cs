@@ -192,7 +192,7 @@ namespace CustomScale.Business.Common.SystemManage.SystemClass
                 // These collections are fetched from the document before doc is released.
                 // GetElementsByTagName matches at any depth, not only direct children of the root.
                 XmlNodeList nodelistDeviceService = root.GetElementsByTagName("DeviceService");
-                XmlNodeList nodeListDeviceService = root.GetElementsByTagName("OPCServer");
+                XmlNodeList nodeListOPCServer = root.GetElementsByTagName("OPCServer");
                 XmlNodeList nodeListVan = root.GetElementsByTagName("VanService");
 
                 // Dropping the reference does not affect the node lists above, which still hold
@@ -223,10 +223,10 @@ namespace CustomScale.Business.Common.SystemManage.SystemClass
 
                     #region 读取Group
 
-                    // Every child node is treated as a group and cast for its attributes. Text or
+                    // Every child node is treated as a group and its attributes are read. Text or
                     // comment children other than XML comments would fail here, which is why
                     // comments are ignored by the reader settings.
-                    xmlNodeListDeviceServiceGroup = ((XmlElement)node).ChildNodes;
+                    xmlNodeListDeviceServiceGroup = node.ChildNodes;
 
                     foreach (XmlNode node2 in xmlNodeListDeviceServiceGroup)
                     {
@@ -238,7 +238,7 @@ namespace CustomScale.Business.Common.SystemManage.SystemClass
 
                         #region  读取Device
 
-                        xmlNodeListDeviceList = ((XmlElement)node2).ChildNodes;
+                        xmlNodeListDeviceList = node2.ChildNodes;
 
                         foreach (XmlNode node3 in xmlNodeListDeviceList)
                         {
@@ -293,7 +293,7 @@ namespace CustomScale.Business.Common.SystemManage.SystemClass
                 XmlNodeList xmlNodeListOPCChannelItem;
                 DeviceServiceEx.Device.Item opcServerChannelItem;
 
-                foreach (XmlNode node in nodeListDeviceService)
+                foreach (XmlNode node in nodeListOPCServer)
                 {
                     // Both are reset for every server node so that its children never join the
                     // server of an earlier node.
@@ -333,15 +333,15 @@ namespace CustomScale.Business.Common.SystemManage.SystemClass
                         opcServerEx = new DeviceServiceEx.Device.Server<DeviceServiceEx.Device.Channel<DeviceServiceEx.Device.Group<DeviceServiceEx.Device.Item>>>();
                         opcServerEx.ListItems = new List<DeviceServiceEx.Device.Channel<DeviceServiceEx.Device.Group<DeviceServiceEx.Device.Item>>>();
                         if (node.Attributes["ServerIP"] != null)
-                            ((DeviceServiceEx.Device.DeviceServer)opcServerEx).RemoteIP = node.Attributes["ServerIP"].Value;
+                            opcServerEx.RemoteIP = node.Attributes["ServerIP"].Value;
                         if (node.Attributes["ServerName"] != null)
-                            ((DeviceServiceEx.Device.DeviceServer)opcServerEx).ServerName = node.Attributes["ServerName"].Value;
+                            opcServerEx.ServerName = node.Attributes["ServerName"].Value;
                         if (node.Attributes["DefaultGroupIsActive"] != null)
-                            ((DeviceServiceEx.Device.DeviceServer)opcServerEx).DefaultGroupIsActive = Convert.ToBoolean(node.Attributes["DefaultGroupIsActive"].Value);
+                            opcServerEx.DefaultGroupIsActive = Convert.ToBoolean(node.Attributes["DefaultGroupIsActive"].Value);
                         if (node.Attributes["DefaultGroupDeadband"] != null)
-                            ((DeviceServiceEx.Device.DeviceServer)opcServerEx).DefaultGroupDeadband = float.Parse(node.Attributes["DefaultGroupDeadband"].Value);
+                            opcServerEx.DefaultGroupDeadband = float.Parse(node.Attributes["DefaultGroupDeadband"].Value);
                         if (node.Attributes["DefaultGroupUpdateRate"] != null)
-                            ((DeviceServiceEx.Device.DeviceServer)opcServerEx).DefaultGroupUpdateRate = Int32.Parse(node.Attributes["DefaultGroupUpdateRate"].Value);
+                            opcServerEx.DefaultGroupUpdateRate = Int32.Parse(node.Attributes["DefaultGroupUpdateRate"].Value);
                         if (node.Attributes["Name"] != null)
                             opcServerEx.Name = node.Attributes["Name"].Value;
 
@@ -354,7 +354,7 @@ namespace CustomScale.Business.Common.SystemManage.SystemClass
                     // The children are walked for both kinds of server. OPCGroup children go to
                     // opcServer and OPCChannel children go to opcServerEx, so the element names
                     // decide which tree a child joins.
-                    xmlNodeListOPCGroup = ((XmlElement)node).ChildNodes;
+                    xmlNodeListOPCGroup = node.ChildNodes;
                     // This is reset for every server node so a channel from an earlier node is
                     // never reused.
                     opcServerChannel = null;
@@ -385,7 +385,7 @@ namespace CustomScale.Business.Common.SystemManage.SystemClass
 
                                 #region 读取OPCItem
 
-                                xmlNodeListOPCList = ((XmlElement)node2).ChildNodes;
+                                xmlNodeListOPCList = node2.ChildNodes;
 
                                 foreach (XmlNode node3 in xmlNodeListOPCList)
                                 {
@@ -438,7 +438,7 @@ namespace CustomScale.Business.Common.SystemManage.SystemClass
 
                                 #region 读取OPCItem
 
-                                xmlNodeListOPCChannel = ((XmlElement)node2).ChildNodes;
+                                xmlNodeListOPCChannel = node2.ChildNodes;
                                 opcServerChannelGroup = null;
 
                                 foreach (XmlNode node3 in xmlNodeListOPCChannel)
@@ -475,7 +475,7 @@ namespace CustomScale.Business.Common.SystemManage.SystemClass
 
                                             #region 读取OPCItem
 
-                                            xmlNodeListOPCChannelItem = ((XmlElement)node3).ChildNodes;
+                                            xmlNodeListOPCChannelItem = node3.ChildNodes;
                                             opcServerChannelItem = null;
 
                                             // Only OPCItem children are read. Any other element
@@ -544,7 +544,7 @@ namespace CustomScale.Business.Common.SystemManage.SystemClass
 
                     #region 读取VanChannel,注意Van驱动是自动生成树桩处理的，所以OPCMode是只读性质的
 
-                    XmlNodeList xmlNodeListVanChannel = ((XmlElement)node).ChildNodes;
+                    XmlNodeList xmlNodeListVanChannel = node.ChildNodes;
                     DriverServiceEx.Device.Channel<DriverServiceEx.Device.Group<DriverServiceEx.Device.Item>> vanChannel = null;
 
                     foreach (XmlNode node1 in xmlNodeListVanChannel)
@@ -562,7 +562,7 @@ namespace CustomScale.Business.Common.SystemManage.SystemClass
                         vandevice.ListItems.Add(vanChannel);
                         #region 读取DevicGroup
 
-                        XmlNodeList xmlNlVanGroup = ((XmlElement)node1).ChildNodes;
+                        XmlNodeList xmlNlVanGroup = node1.ChildNodes;
                         DriverServiceEx.Device.Group<DriverServiceEx.Device.Item> vanGroup = null;
                         foreach (XmlNode node2 in xmlNlVanGroup)
                         {
@@ -586,7 +586,7 @@ namespace CustomScale.Business.Common.SystemManage.SystemClass
 
                             #region 读取VanItem,文档显示：变量相对路径配置,由通道名、设备名域项名组成，用点分隔。
 
-                            XmlNodeList xmlNlVanItem = ((XmlElement)node2).ChildNodes;
+                            XmlNodeList xmlNlVanItem = node2.ChildNodes;
                             DriverServiceEx.Device.Item vanItem = null;
 
                             foreach (XmlNode node3 in xmlNlVanItem)
@@ -637,24 +637,24 @@ namespace CustomScale.Business.Common.SystemManage.SystemClass
                 // by this call.
                 ListWordCodeModels = wordBank.GetWordCodeDetail();
 
-                List<WordCodeGroupModel> listWordCodeGroupModelsFormConfig = wordBank.GetWordCodeGroupDetail();
+                List<WordCodeGroupModel> listWordCodeGroupModelsFromConfig = wordBank.GetWordCodeGroupDetail();
 
                 WordCodeGroupModel wordCodeGroupModel;
 
                 WordCodeModel wordCodeModel;
 
-                foreach (WordCodeGroupModel groupModelFormConfig in listWordCodeGroupModelsFormConfig)
+                foreach (WordCodeGroupModel groupModelFromConfig in listWordCodeGroupModelsFromConfig)
                 {
                     wordCodeGroupModel = new WordCodeGroupModel();
 
                     wordCodeGroupModel.ListWordCodeModels = new List<WordCodeModel>();
 
-                    wordCodeGroupModel.GroupName = groupModelFormConfig.GroupName;
+                    wordCodeGroupModel.GroupName = groupModelFromConfig.GroupName;
 
                     // Each grouped code is matched against every flat entry with the same Code. A
                     // code with several languages therefore produces one entry per language, and a
                     // code with no match produces none.
-                    foreach (WordCodeModel model in groupModelFormConfig.ListWordCodeModels)
+                    foreach (WordCodeModel model in groupModelFromConfig.ListWordCodeModels)
                     {
                         foreach (var item in ListWordCodeModels)
                         {
@@ -726,7 +726,7 @@ namespace CustomScale.Business.Common.SystemManage.SystemClass
                 //子系统通讯服务器
                 ISubServer = new SubVanEx.Server();
                 //Vansystem服务
-                bool bSucess = ISubServer.Connect("127.0.0.1");
+                ISubServer.Connect("127.0.0.1");
             }
             catch (Exception ex)
             {
@@ -762,11 +762,11 @@ namespace CustomScale.Business.Common.SystemManage.SystemClass
                 //进程启动初始化，绑定OPC事件
                 IOPCServer.ServerShutDown += new DeviceServiceEx.NetWork.ReceiveEvent.ServerShutDownArgs(IOPCServer_ServerShutDown);
                 //连接远程opc服务器
-                bool bSucess = IOPCServer.ConnectRemoteServer((DeviceServiceEx.Device.DeviceServer)IDeviceService);
+                bool bSuccess = IOPCServer.ConnectRemoteServer(IDeviceService);
 
                 // A failed connect and a server shutdown show the operator the same message.
                 // Nothing retries, and IOPCServer stays assigned.
-                if (!bSucess)
+                if (!bSuccess)
                 {
                     System.Windows.MessageBox.Show("OPC Server is shutting down,Please restart your program");
 
