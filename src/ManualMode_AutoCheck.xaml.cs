@@ -138,9 +138,7 @@ namespace CustomScale
                 // The list is static and shared by all windows, so it is cleared before every run.
                 listAutoCalibrateScaleModel.Clear();
                 // Returns false when no box is checked, and the run is not started.
-                bool ifFlag = AutoCalibrateScaleModelInLoad();
-
-                if (ifFlag == false)
+                if (!AutoCalibrateScaleModelInLoad())
                 {
                     return;
                 }
@@ -195,7 +193,7 @@ namespace CustomScale
                     }
 
                     ScaleCheckEndTime = System.DateTime.Now;
-                    ScaleCheckModel scharge = new ScaleCheckModel
+                    ScaleCheckModel scaleCheckModel = new ScaleCheckModel
                     {
                         //料斗号
                         ScaleNo = ScaleNo.ToString(),
@@ -215,25 +213,25 @@ namespace CustomScale
                     {
                         // Matches on hopper number, assuming numbers are unique in the list, which
                         // the loader ensures by using i + 1.
-                        AutoCalibrateScaleModel jyq = (from w in listAutoCalibrateScaleModel where w.ScaleNo == ScaleNo select w).FirstOrDefault();
-                        if ((jyq != null))
+                        AutoCalibrateScaleModel calibrateScaleModel = (from w in listAutoCalibrateScaleModel where w.ScaleNo == ScaleNo select w).FirstOrDefault();
+                        if (calibrateScaleModel != null)
                         {
                             //当要核定的料位为正在核定的状态下
-                            if (jyq.CalibrateState == CalibrateStateEnum.正在核定)
+                            if (calibrateScaleModel.CalibrateState == CalibrateStateEnum.正在核定)
                             {
                                 // A grid row is added only for a hopper that was in progress; a
                                 // result for any other hopper just marks it finished without a
                                 // row.
                                 ListScaleRealWeightNotify.Add(new ScaleRealWeightNotify { ScaleNO = ScaleNo.ToString(), RealWeight = dBucketRealWeight.ToString(), IsError = ifCheckFail });
-                                jyq.CalibrateRealValue = dBucketRealWeight;
-                                jyq.IsError = false;
-                                if (jyq.CalibrateRealValue > jyq.SetValue + jyq.Tolerance || jyq.CalibrateRealValue < jyq.SetValue - jyq.Tolerance)
-                                    jyq.IsError = true;
-                                jyq.CalibrateState = CalibrateStateEnum.已完成;
+                                calibrateScaleModel.CalibrateRealValue = dBucketRealWeight;
+                                calibrateScaleModel.IsError = false;
+                                if (calibrateScaleModel.CalibrateRealValue > calibrateScaleModel.SetValue + calibrateScaleModel.Tolerance || calibrateScaleModel.CalibrateRealValue < calibrateScaleModel.SetValue - calibrateScaleModel.Tolerance)
+                                    calibrateScaleModel.IsError = true;
+                                calibrateScaleModel.CalibrateState = CalibrateStateEnum.已完成;
                             }
                             else
                             {
-                                jyq.CalibrateState = CalibrateStateEnum.已完成;
+                                calibrateScaleModel.CalibrateState = CalibrateStateEnum.已完成;
                             }
                         }
                     }
@@ -279,9 +277,9 @@ namespace CustomScale
                     //开始开始自动核定时间
                     nextCheckScaleModel.CalibrateStartTime = ScaleCheckStartTime;
 
-                    CheckBox ischeck = (CheckBox)ScaleNos.Children[i];
+                    CheckBox checkBox = (CheckBox)ScaleNos.Children[i];
                     
-                    if (ischeck.IsChecked==true)//若料斗选中需要做自动核定
+                    if (checkBox.IsChecked==true)//若料斗选中需要做自动核定
                     {
                         //料位编号
                         nextCheckScaleModel.ScaleNo = i + 1;
@@ -334,8 +332,8 @@ namespace CustomScale
                     {
                         // Picks the first waiting hopper in list order, so the lowest-numbered
                         // checked hopper is sent first.
-                        AutoCalibrateScaleModel jyq = listAutoCalibrateScaleModel.Where(w => w.CalibrateState == CalibrateStateEnum.等待核定).FirstOrDefault();
-                        jyq.CalibrateState = CalibrateStateEnum.正在核定;
+                        AutoCalibrateScaleModel calibrateScaleModel = listAutoCalibrateScaleModel.Where(w => w.CalibrateState == CalibrateStateEnum.等待核定).FirstOrDefault();
+                        calibrateScaleModel.CalibrateState = CalibrateStateEnum.正在核定;
                         // With no WriteCalibration subscriber the hopper is still marked in
                         // progress but nothing is sent, so no result arrives and the run never
                         // reaches the completion branch.
@@ -353,8 +351,8 @@ namespace CustomScale
                             
                             // Keys are controller addresses: 1 carries the function flag, 2 the
                             // hopper number, 4 the set weight.
-                            dicValue.Add(2, jyq.ScaleNo);   //料斗号地址
-                            dicValue.Add(4, Convert.ToDouble(jyq.SetValue));   //设定值地址
+                            dicValue.Add(2, calibrateScaleModel.ScaleNo);   //料斗号地址
+                            dicValue.Add(4, Convert.ToDouble(calibrateScaleModel.SetValue));   //设定值地址
 
                             this.WriteCalibration(dicValue);
                         }
