@@ -256,7 +256,7 @@ namespace CustomScale.Business.CustomScale
                         // items in the same batch are ignored.
                         if (item.ResultID && item.ClientHandle == 1)
                         {
-                            isPLCStateChange(item.BooleanValue);
+                            PLCStateChange(item.BooleanValue);
                             break;
                         }
                     }
@@ -272,7 +272,7 @@ namespace CustomScale.Business.CustomScale
         /// PLC连接状态
         /// </summary>
         /// <param name="isConnection"></param>
-        private void isPLCStateChange(bool isConnection)
+        private void PLCStateChange(bool isConnection)
         {
             try
             {
